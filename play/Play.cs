@@ -100,27 +100,21 @@ public static class Play
         string[] keyAndSeconds = argument.Split(' ');
         KeyCode key;
         float seconds;
-        var field = InputField.current;
-        var button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.gameObject.name == argument);
         switch (words[0])
         {
             case "wait" when float.TryParse(argument, CultureInfo.InvariantCulture, out seconds):
                 Wait(seconds);
                 break;
             case "hold" when Enum.TryParse(keyAndSeconds[0], out key) && keyAndSeconds.Length == 2 && float.TryParse(keyAndSeconds[1], CultureInfo.InvariantCulture, out seconds):
-                Input.Press(key);
-                Wait(seconds);
-                Input.Release(key);
+                Hold(key, seconds);
                 break;
             case "press" when Enum.TryParse(argument, out key):
-                Input.Press(key);
-                Wait(0);
-                Input.Release(key);
+                Hold(key, 0);
                 break;
-            case "type" when field != null && field.gameObject.activeInHierarchy:
+            case "type" when ActiveField is InputField field:
                 field.text += argument;
                 break;
-            case "click" when button != null:
+            case "click" when Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.gameObject.name == argument) is Button button:
                 button.onClick();
                 break;
             case "show":
@@ -140,13 +134,22 @@ public static class Play
         }
     }
 
+    private static void Hold(KeyCode key, float seconds)
+    {
+        Input.Press(key);
+        Wait(seconds);
+        Input.Release(key);
+    }
+
+    private static InputField ActiveField => InputField.current?.isActiveAndEnabled == true ? InputField.current : null;
+
     // The UI: enabled texts, the active input field and the active buttons.
     private static string Screen()
     {
         var lines = Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != "").Select(t => t.text).ToList();
-        if (InputField.current != null && InputField.current.gameObject.activeInHierarchy)
+        if (ActiveField != null)
         {
-            lines.Add("> " + InputField.current.text);
+            lines.Add("> " + ActiveField.text);
         }
         lines.AddRange(Object.FindObjectsOfType<Button>().Select(b => "[" + b.gameObject.name + "]"));
         return string.Join("\n", lines);
