@@ -147,9 +147,9 @@ public static class Play
     private static string Screen()
     {
         var lines = Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != "").Select(t => t.text).ToList();
-        if (ActiveField != null)
+        if (ActiveField is InputField field)
         {
-            lines.Add("> " + ActiveField.text);
+            lines.Add("> " + field.text);
         }
         lines.AddRange(Object.FindObjectsOfType<Button>().Select(b => "[" + b.gameObject.name + "]"));
         return string.Join("\n", lines);

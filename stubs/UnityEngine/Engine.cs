@@ -85,7 +85,12 @@ namespace UnityEngine
                 for (int j = i + 1; j < colliders.Length; j++)
                 {
                     var pair = (colliders[i], colliders[j]);
-                    if (colliders[i].Overlaps(colliders[j]) && touching.Add(pair) && !contacts.Contains(pair))
+                    if (!colliders[i].Overlaps(colliders[j]))
+                    {
+                        continue;
+                    }
+                    touching.Add(pair);
+                    if (!contacts.Contains(pair))
                     {
                         SendAll(colliders[i].gameObject.components.OfType<MonoBehaviour>(), "OnTriggerEnter2D", colliders[j]);
                         SendAll(colliders[j].gameObject.components.OfType<MonoBehaviour>(), "OnTriggerEnter2D", colliders[i]);
