@@ -86,7 +86,7 @@ public class EnemyController : MonoBehaviour
 
     public void SpawnBullet()
     {
-        GameObject newBullet = Instantiate(bullet, new Vector2(transform.position.x, transform.position.y - 0.5f), Quaternion.identity);
+        Instantiate(bullet, new Vector2(transform.position.x, transform.position.y - 0.5f), Quaternion.identity);
     }
 
     private void OnTriggerEnter2D(Collider2D other)
