@@ -384,10 +384,10 @@ public class GameManager : MonoBehaviour
             while (newY >= 0 && !foundEnemy)
             {
                 Debug.Log("Trying to find new enemy on row: " + newY);
-                if (enemiesList[newY][newX] != null && enemiesList[newY][newX].GetComponent<EnemyController>() != null)
+                if (enemiesList[newY][newX] != null)
                 {
-                    Debug.Log("New enemy in front: " + enemiesList[newY][newX].GetComponent<EnemyController>().rowIndex);
-                    enemiesList[newY][newX].GetComponent<EnemyController>().isInFront = true;
+                    Debug.Log("New enemy in front: " + enemiesList[newY][newX].rowIndex);
+                    enemiesList[newY][newX].isInFront = true;
                     foundEnemy = true;
                 }
                 newY--;
