@@ -179,7 +179,7 @@ public class GameManager : MonoBehaviour
         StartCoroutine(SetupLevel());
     }
 
-    private System.Collections.IEnumerator SetupLevel()
+    private IEnumerator SetupLevel()
     {
         gameActive = false;
         if (level == 1)
