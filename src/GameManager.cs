@@ -192,7 +192,7 @@ public class GameManager : MonoBehaviour
             scoreText.text = "Score: " + score.ToString();
             gameOverScreen.SetActive(false);
             score = 0;
-            lives = 3;
+            lives = maxLives;
             ResetLivesUI();
             SetLivesUI();
             SpawnPlayer();
